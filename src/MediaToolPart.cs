@@ -1,7 +1,6 @@
 using System;
 using System.Web.UI;
 using System.Web.UI.WebControls.WebParts;
-using Microsoft.SharePoint.WebControls;
 using Microsoft.SharePoint.Utilities;
 using System.Web.UI.WebControls;
 using Microsoft.SharePoint.WebPartPages;
@@ -184,8 +183,6 @@ namespace Microsoft.Silverlight
 
             tc = new TableCell();
 
-            // This box is saved to MediaSkinSource, which the web part does not pass to the
-            // player.
             txtMediaSkinSource = new TextBox();
             txtMediaSkinSource.Text = string.IsNullOrEmpty(mediaWebPart.MediaSkinSource)
                     ? string.Empty : mediaWebPart.MediaSkinSource;

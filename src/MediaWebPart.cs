@@ -134,6 +134,7 @@ namespace Microsoft.Silverlight
                 // The stored int is cast straight to MediaSkinType, so it must be one of the
                 // values the settings panel offers (0 to 7).
                 media.MediaSkin = (MediaSkinType)MediaSkin;
+                media.MediaSkinSource = MediaSkinSource;
                 media.AutoPlay = AutoPlay;
                 media.EnableCaptions = EnableCaptions;
                 media.Muted = Muted;
