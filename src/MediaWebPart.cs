@@ -198,10 +198,10 @@ namespace Microsoft.Silverlight
         {
             try
             {
-                // Only one connection is allowed, and it runs on the client. A SecurityException
+                // Only one connection is allowed, and it runs on the server. A SecurityException
                 // here does not propagate; it sets a flag so that RenderWebPart writes an error
                 // message instead of the part.
-                RegisterInterface("MyCellConsumerInterface", "ICellConsumer", WebPart.LimitOneConnection, Microsoft.SharePoint.WebPartPages.Communication.ConnectionRunAt.Client, this, "", "Consume Cell From", "Consumes a single value from another Web Part.");
+                RegisterInterface("MyCellConsumerInterface", "ICellConsumer", WebPart.LimitOneConnection, Microsoft.SharePoint.WebPartPages.Communication.ConnectionRunAt.Server, this, "", "Consume Cell From", "Consumes a single value from another Web Part.");
             }
             catch (System.Security.SecurityException)
             {
@@ -210,7 +210,7 @@ namespace Microsoft.Silverlight
         }
         public override Microsoft.SharePoint.WebPartPages.Communication.ConnectionRunAt CanRunAt()
         {
-            return Microsoft.SharePoint.WebPartPages.Communication.ConnectionRunAt.Client;
+            return Microsoft.SharePoint.WebPartPages.Communication.ConnectionRunAt.Server;
         }
         
         // Called when a portal connection has been made with this Web Part.

@@ -15,8 +15,8 @@ namespace Microsoft.SharePoint.WebPartPages
     {
         public const int LimitOneConnection = 1;
 
-        // Registered interfaces by type: the interface's name and the object that serves it.
-        internal readonly Dictionary<string, Tuple<string, object>> Interfaces = new Dictionary<string, Tuple<string, object>>();
+        // Registered interfaces by type: the interface's name, the object that serves it and where it runs.
+        internal readonly Dictionary<string, Tuple<string, object, ConnectionRunAt>> Interfaces = new Dictionary<string, Tuple<string, object, ConnectionRunAt>>();
 
         public new string Width
         {
@@ -63,7 +63,7 @@ namespace Microsoft.SharePoint.WebPartPages
         protected void RegisterInterface(string interfaceName, string interfaceType, int maxConnections, ConnectionRunAt runAtOptions, object interfaceObject, string interfaceClientReference, string menuLabel, string description)
         {
             if (!AllowConnect) throw new SecurityException("This part may not be connected.");
-            Interfaces[interfaceType] = Tuple.Create(interfaceName, interfaceObject);
+            Interfaces[interfaceType] = Tuple.Create(interfaceName, interfaceObject, runAtOptions);
         }
 
         public virtual ConnectionRunAt CanRunAt()
@@ -135,7 +135,8 @@ namespace Microsoft.SharePoint.WebPartPages
     }
 
     // The host's record of a connection: joins a cell provider to a cell consumer, in SharePoint's
-    // order, once both have registered their interfaces.
+    // order, once both have registered their interfaces; only a connection that runs on the server
+    // is joined here.
     public class CellConnection : Control
     {
         public string ProviderID { get; set; }
@@ -146,8 +147,9 @@ namespace Microsoft.SharePoint.WebPartPages
             base.OnLoad(e);
             WebPart provider = (WebPart)NamingContainer.FindControl(ProviderID);
             WebPart consumer = (WebPart)NamingContainer.FindControl(ConsumerID);
-            Tuple<string, object> p, c;
+            Tuple<string, object, ConnectionRunAt> p, c;
             if (!provider.Interfaces.TryGetValue("ICellProvider", out p) || !consumer.Interfaces.TryGetValue("ICellConsumer", out c)) return;
+            if (p.Item3 != ConnectionRunAt.Server || c.Item3 != ConnectionRunAt.Server || provider.CanRunAt() != ConnectionRunAt.Server || consumer.CanRunAt() != ConnectionRunAt.Server) return;
             ICellProvider cellProvider = (ICellProvider)p.Item2;
             ICellConsumer cellConsumer = (ICellConsumer)c.Item2;
             consumer.PartCommunicationConnect(c.Item1, provider, p.Item1, ConnectionRunAt.Server);
