@@ -1,4 +1,4 @@
-// The host's part for the example, no more: serves this folder's web part page on 127.0.0.1 through
+// The example's host, which serves this folder's web part page on 127.0.0.1 through
 // ASP.NET's own hosting (Debian's xsp4 does not start on this Mono), and the cell provider that the
 // page connects to its MediaWebPart.
 using System;

@@ -1,5 +1,5 @@
 // Stand-in for SharePoint's web part framework, a host program that cannot be had here: only the
-// members that src/ calls, plus the host's side that the jobs need (the tool pane and the cell
+// members that src/ calls, plus the host's side that the part needs (the tool pane and the cell
 // connection), built on ASP.NET's own WebPart.
 using System;
 using System.Collections.Generic;
