@@ -236,9 +236,9 @@ namespace Microsoft.Silverlight
             // Makes sure media exists before PreRender uses it, whichever order the connection
             // callbacks arrive in.
             EnsureChildControls();
+            // A null cell leaves any earlier value in place; with none, MediaSource is used.
             if (cellReadyEventArgs.Cell != null)
             {
-                // A null cell leaves any earlier value in place, so MediaSource is used.
                 _connectedValue = cellReadyEventArgs.Cell.ToString();
                 // Backslashes become forward slashes so a path can be used as a URL, e.g.
                 // \\host\share\a.wmv becomes //host/share/a.wmv.
